@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+
+namespace TallaRen.MilestonePlugin.Sdk.Model
+{
+    /// <summary>
+    /// Property names are the JSON keys that bind, so renaming one stops its value from loading.
+    /// </summary>
+    [JsonObject]
+    internal class RecordingServerItem
+    {
+        public FQID FQID { get; set; }
+
+        public string Name { get; set; }
+    }
+}
