@@ -5,7 +5,6 @@ using TallaRen.Timex.Common.Controllers;
 using TallaRen.Timex.Common.ExternalSystems;
 using TallaRen.Timex.SDK.ExternalSystem.Events;
 using TallaRen.Timex.SDK.ExternalSystem.Interfaces;
-using TallaRen.Timex.SDK.Localization;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

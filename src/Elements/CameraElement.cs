@@ -7,7 +7,6 @@ using TallaRen.MilestonePlugin.UI;
 using TallaRen.Timex.ArmoLibStandard.LinqEx;
 using TallaRen.Timex.Common.Others;
 using TallaRen.Timex.Messaging.Contracts.VideoArchive;
-using TallaRen.Timex.Messaging.Contracts.VideoRecord;
 using TallaRen.Timex.SDK.ExternalSystem;
 using TallaRen.Timex.SDK.ExternalSystem.Interfaces;
 using TallaRen.Timex.SDK.ExternalSystem.InteractionInterfaces;

@@ -166,6 +166,7 @@ namespace TallaRen.MilestonePlugin.Sdk
 
         private void ReleaseSdk()
         {
+            sdk?.Dispose();
             isInit = false;
         }
 

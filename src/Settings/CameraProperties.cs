@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using TallaRen.Timex.Shared.CommonClasses;
-using MilestonePlugin.Annotations;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 
 namespace TallaRen.MilestonePlugin.Settings

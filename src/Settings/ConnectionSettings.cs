@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using TallaRen.Timex.Shared.CommonClasses;
-using MilestonePlugin.Annotations;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 
 namespace TallaRen.MilestonePlugin.Settings {

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using TallaRen.Timex.Shared.CommonClasses;
-using MilestonePlugin.Annotations;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 
 namespace TallaRen.MilestonePlugin.Settings

@@ -4,11 +4,10 @@ using System.Linq.Expressions;
 using System.Reactive.Disposables;
 using System.Windows.Forms;
 using TallaRen.MilestonePlugin.Settings;
-using TallaRen.Timex.ZalmefenLibStandard.LinqEx;
+using TallaRen.Timex.ArmoLibStandard.LinqEx;
 using TallaRen.Timex.SDK.ExternalSystem.UI;
 using TallaRen.Timex.Shared.CommonClasses;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.DXErrorProvider;
 using Newtonsoft.Json;
 
 namespace TallaRen.MilestonePlugin.UI

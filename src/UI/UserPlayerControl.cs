@@ -4,27 +4,13 @@ using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using TallaRen.MilestonePlugin.Common;
 using TallaRen.MilestonePlugin.Settings;
-using TallaRen.Timex.Common.Constants;
 using TallaRen.Timex.Common.Others;
-using TallaRen.Timex.Common.SmartModel;
-using TallaRen.Timex.Common.SmartModel.IndependentModel;
 using TallaRen.Timex.SDK.ExternalSystem.UI;
 using TallaRen.Timex.Shared.CommonClasses;
-using TallaRen.Timex.Shared.CommonClasses.Helpers;
 using TallaRen.Timex.TimexSharedStandard.Log;
 using TallaRen.MilestonePlugin.Enums;
-using TallaRen.Timex.Common.Constants.Onvif;
-using TallaRen.Timex.Common.SmartModel.DataObject;
-using TallaRen.Timex.SDK.ExternalSystem;
-using TallaRen.Timex.SDK.ExternalSystem.MessageSystem;
-using TallaRen.Timex.SDK.ExternalSystem.Types;
-using TallaRen.TimexShared.Common.Constants.SortedBoard;
 using Grpc.Core;
-using SharedStandard;
-using TimexSDK.Common.CommonModel.Common;
-using TimexSDK.Common.CommonModel.Common.AssignedProperties.Auto;
 using PInvoke;
-using Timex.Messaging.Contracts.Events;
 #pragma warning disable AsyncFixer03
 #pragma warning disable CS1998
 

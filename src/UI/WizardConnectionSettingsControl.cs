@@ -34,6 +34,7 @@ namespace TallaRen.MilestonePlugin.UI
             settings = new ConnectionSettings();
             InitializeComponent();
             SetBindings();
+            settings.PropertyChanged += PropertiesOnPropertyChanged;
             // SetupUI sets the localized captions and fills the auth-type lookup. The helper
             // registers it in the components container.
             LocalizerUIHelper.Create(ref components, SetupUI);
@@ -113,7 +114,7 @@ namespace TallaRen.MilestonePlugin.UI
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.
         /// </summary>
-        [SuppressMessage("ReSharper disable once RedundantNameQualifier",
+        [SuppressMessage("ReSharper", "RedundantNameQualifier",
             Justification = Justifications.NECESSARY_FOR_DESIGNER)]
         private void InitializeComponent()
         {

@@ -9,7 +9,7 @@ using TallaRen.Timex.Messaging.Contracts.VideoArchive;
 using TallaRen.Timex.SDK.ExternalSystem.Interfaces;
 using TallaRen.Timex.TimexSharedStandard.Log;
 using MilestonePlugin;
-using MilestonePlugin.Annotations;
+using JetBrains.Annotations;
 
 namespace TallaRen.MilestonePlugin.Sdk.Proxy
 {

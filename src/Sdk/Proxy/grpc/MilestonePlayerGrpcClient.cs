@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TallaRen.MilestonePlugin.Sdk;
 using Google.Protobuf.WellKnownTypes;
 using TallaRen.Timex.Common.Others.GrpcHelp;
+using MilestonePlugin;
 using TallaRen.Timex.Messaging.Contracts.VideoArchive;
 
 namespace TallaRen.MilestonePlugin.Sdk.Proxy.grpc
@@ -159,7 +160,7 @@ namespace TallaRen.MilestonePlugin.Sdk.Proxy.grpc
 
             // Handles arrive as decimal strings. int.Parse throws FormatException for non-numeric
             // text and OverflowException for values outside the 32-bit range.
-            return (new nint(int.Parse(response.ConrolHandle)), new nint(int.Parse(response.WindowHandle)));
+            return (new IntPtr(int.Parse(response.ConrolHandle)), new IntPtr(int.Parse(response.WindowHandle)));
         }
 
 
