@@ -82,7 +82,14 @@ namespace DevExpress.XtraEditors
 
 namespace DevExpress.XtraEditors.Repository
 {
-    public class RepositoryItemTextEdit : ISupportInitialize
+    public abstract class RepositoryItem : ISupportInitialize
+    {
+        public void BeginInit() { }
+
+        public void EndInit() { }
+    }
+
+    public class RepositoryItemTextEdit : RepositoryItem
     {
         private readonly TextBox owner;
 
@@ -95,10 +102,6 @@ namespace DevExpress.XtraEditors.Repository
         }
 
         public MaskProperties Mask { get; } = new MaskProperties();
-
-        public void BeginInit() { }
-
-        public void EndInit() { }
     }
 
     /// <summary>Holds the edit mask; with no mask type set, as here, the editor takes any text.</summary>
@@ -107,7 +110,7 @@ namespace DevExpress.XtraEditors.Repository
         public string EditMask { get; set; }
     }
 
-    public class RepositoryItemLookUpEdit : ISupportInitialize
+    public class RepositoryItemLookUpEdit : RepositoryItem
     {
         private readonly ComboBox owner;
 
@@ -142,10 +145,6 @@ namespace DevExpress.XtraEditors.Repository
             get => owner.DataSource;
             set => owner.DataSource = value;
         }
-
-        public void BeginInit() { }
-
-        public void EndInit() { }
     }
 }
 

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using TallaRen.Timex.Common.ExternalSystems;
 using TallaRen.Timex.Messaging.Contracts.VideoArchive;
 using TallaRen.Timex.SDK.ExternalSystem;
-using TallaRen.Timex.SDK.ExternalSystem.Attributes;
 using TallaRen.Timex.SDK.ExternalSystem.Events;
 using TallaRen.Timex.SDK.ExternalSystem.Interfaces;
 using TallaRen.Timex.SDK.ExternalSystem.UI;
