@@ -24,7 +24,7 @@ namespace MilestonePlugin.Tests
         /// <summary>The root container, one child container a camera or server, then FillElements.</summary>
         public static ElementContainer Fill(IPlugin plugin, params (EType Type, string Id, string Name)[] children)
         {
-            var root = new ElementContainer(EType.Root, "dvr", "Milestone");
+            var root = new ElementContainer(EType.Root, "dvr", "Milestone", "{}");
             foreach (var child in children)
             {
                 new ElementContainer(child.Type, child.Id, child.Name, null, root);
