@@ -27,7 +27,7 @@ namespace MilestonePlugin.Tests
 
         private static readonly string HelperFolder = Path.Combine(Application.StartupPath, "MilestonePlayerExecutor");
 
-        public readonly string File = Path.GetTempFileName();
+        public readonly string SiteFile = Path.GetTempFileName();
 
         public readonly IPlugin Plugin = Host.Load();
 
@@ -40,15 +40,15 @@ namespace MilestonePlugin.Tests
                 {
                     string target = HelperFolder + file.Substring(built.Length);
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    System.IO.File.Copy(file, target, true);
+                    File.Copy(file, target, true);
                 }
             }
         }
 
         public Site(string connection = Connection)
         {
-            System.IO.File.Copy(Path.Combine(HelperFolder, "site.json"), File, true);
-            Environment.SetEnvironmentVariable("MILESTONE_SITE", File);
+            File.Copy(Path.Combine(HelperFolder, "site.json"), SiteFile, true);
+            Environment.SetEnvironmentVariable("MILESTONE_SITE", SiteFile);
             Plugin.SetConnectionSettings(connection);
             Plugin.SetCacheProvider(null, null, CancellationToken.None);
         }
@@ -59,9 +59,9 @@ namespace MilestonePlugin.Tests
             {
                 try
                 {
-                    string stat = System.IO.File.ReadAllText($"/proc/{pid}/stat");
+                    string stat = File.ReadAllText($"/proc/{pid}/stat");
                     return stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == Process.GetCurrentProcess().Id.ToString()
-                           && System.IO.File.ReadAllText($"/proc/{pid}/cmdline").Contains("MilestonePlayerExecutor.exe");
+                           && File.ReadAllText($"/proc/{pid}/cmdline").Contains("MilestonePlayerExecutor.exe");
                 }
                 catch (IOException)
                 {
@@ -69,13 +69,13 @@ namespace MilestonePlugin.Tests
                 }
             }).Select(int.Parse).ToArray();
 
-        public JObject Read() => JObject.Parse(System.IO.File.ReadAllText(File));
+        public JObject Read() => JObject.Parse(File.ReadAllText(SiteFile));
 
         public void Edit(Action<JObject> edit)
         {
             JObject site = Read();
             edit(site);
-            System.IO.File.WriteAllText(File, site.ToString());
+            File.WriteAllText(SiteFile, site.ToString());
         }
 
         /// <summary>The host's tree: the DVR read first, then a container for each of its children, then FillElements.</summary>
@@ -96,8 +96,8 @@ namespace MilestonePlugin.Tests
         public void Dispose()
         {
             Plugin.Dispose();
-            System.IO.File.Delete(File);
-            System.IO.File.Delete(File + ".lock");
+            File.Delete(SiteFile);
+            File.Delete(SiteFile + ".lock");
         }
 
         private sealed class Lifetime : ILifetimeInfo
