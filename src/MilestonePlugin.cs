@@ -183,6 +183,11 @@ namespace TallaRen.MilestonePlugin
             {
                 milestoneSdk.Value.Dispose();
             }
+
+            if (videoControlsPool?.IsValueCreated ?? false)
+            {
+                videoControlsPool.Value.Dispose();
+            }
         }
 
         private VideoControlBillet CreateVideoControlInProcess()

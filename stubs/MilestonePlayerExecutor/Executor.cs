@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
 using Newtonsoft.Json;
@@ -15,22 +16,27 @@ namespace MilestonePlayerExecutor
 
         private readonly SiteFile site;
 
+        /// <summary>A control of the UI thread, whose message loop the video window lives on.</summary>
+        private readonly Control ui;
+
         private bool initialized;
 
-        public Executor(SiteFile site) => this.site = site;
+        private VideoWindow video;
+
+        public Executor(SiteFile site, Control ui)
+        {
+            this.site = site;
+            this.ui = ui;
+        }
 
         public override Task<EmptyRequest> EmptyConnect(EmptyRequest request, ServerCallContext context) => Done;
 
         /// <summary>Logs in: the address must be the site's, and the user's password must match.</summary>
         public override Task<EmptyRequest> Initialize(InitializeRequest request, ServerCallContext context)
         {
-            initialized = site.Use(s => new Uri(s.Address) == new Uri(request.Uri)
-                                        && s.Users.TryGetValue(request.Login, out string password) && password == request.Password);
-            if (!initialized)
-            {
-                throw new RpcException(new Status(StatusCode.Unauthenticated, $"Login to {request.Uri} as {request.Login} refused"));
-            }
-
+            initialized = false;
+            LogIn(request.Uri, request.Login, request.Password);
+            initialized = true;
             return Done;
         }
 
@@ -136,6 +142,67 @@ namespace MilestonePlayerExecutor
 
         public override Task<ItemsReply> LoadAlarms(DateRequest request, ServerCallContext context) =>
             Items(s => s.Alarms.Where(e => e.Timestamp >= request.DateTime.ToDateTime()));
+
+        /// <summary>Logs in as Initialize does, then makes the video window on the UI thread; both handles are its window's.</summary>
+        public override Task<CreateVideoControlReply> CreateVideoControl(CreateVideoControlRequest request, ServerCallContext context)
+        {
+            LogIn(request.Uri, request.Login, request.Password);
+            string handle = (string)ui.Invoke(new Func<string>(() =>
+            {
+                video = new VideoWindow(site);
+                return video.Handle.ToString();
+            }));
+            return Task.FromResult(new CreateVideoControlReply { ConrolHandle = handle, WindowHandle = handle });
+        }
+
+        public override Task<EmptyRequest> SetVideoControlSource(SetVideoControlSourceRequest request, ServerCallContext context)
+        {
+            site.Use(s => FindCamera(s, request.CameraId));
+            return Video(window => window.SetSource(request.CameraId, request.LiveVideo));
+        }
+
+        public override Task<EmptyRequest> ArchiveGoTo(DateRequest request, ServerCallContext context) =>
+            Video(window => window.GoTo(request.DateTime.ToDateTime()));
+
+        public override Task<EmptyRequest> ArchivePlay(SetSpeedRequest request, ServerCallContext context) =>
+            Video(window => window.Play(request.Speed));
+
+        public override Task<EmptyRequest> ArchivePause(EmptyRequest request, ServerCallContext context) =>
+            Video(window => window.Pause());
+
+        public override Task<EmptyRequest> ArchiveNextFrame(EmptyRequest request, ServerCallContext context) =>
+            Video(window => window.Step(1));
+
+        public override Task<EmptyRequest> ArchivePreviousFrame(EmptyRequest request, ServerCallContext context) =>
+            Video(window => window.Step(-1));
+
+        public override Task<DateRequest> GetCurrentTimestamp(EmptyRequest request, ServerCallContext context)
+        {
+            DateTime position = DateTime.MinValue;
+            Video(window => position = window.Position);
+            return Task.FromResult(new DateRequest { DateTime = Timestamp.FromDateTime(position) });
+        }
+
+        public override Task<EmptyRequest> TurnOnVisualPtzManagement(EmptyRequest request, ServerCallContext context) =>
+            Video(window => window.VisualPtz = true);
+
+        public override Task<EmptyRequest> TurnOffVisualPtzManagement(EmptyRequest request, ServerCallContext context) =>
+            Video(window => window.VisualPtz = false);
+
+        /// <summary>Refuses the login as Unauthenticated unless the address is the site's and the user's password matches.</summary>
+        private void LogIn(string uri, string login, string password)
+        {
+            if (!site.Use(s => new Uri(s.Address) == new Uri(uri) && s.Users.TryGetValue(login, out string stored) && stored == password))
+            {
+                throw new RpcException(new Status(StatusCode.Unauthenticated, $"Login to {uri} as {login} refused"));
+            }
+        }
+
+        private Task<EmptyRequest> Video(Action<VideoWindow> work)
+        {
+            work(video ?? throw new RpcException(new Status(StatusCode.FailedPrecondition, "No video control was created")));
+            return Done;
+        }
 
         private static Camera FindCamera(Site s, string cameraId) =>
             s.Cameras.FirstOrDefault(camera => camera.Id.ToString() == cameraId)

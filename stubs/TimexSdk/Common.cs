@@ -117,16 +117,58 @@ namespace TallaRen.Timex.Common.Others
             task.ContinueWith(t => TimexLog.ForContext(typeof(TaskEx)).Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
     }
 
-    /// <summary>Hands out objects made by the factory, each made off the caller's thread.</summary>
+    /// <summary>
+    /// Keeps minCount objects that the factory made ahead, off the callers' threads. Each Get hands
+    /// out one of them and has another made in its place; the pool takes nothing back. Dispose
+    /// disposes those not handed out, once made, and a Get after it has one made for itself alone.
+    /// </summary>
     public sealed class AsyncPool<T> : IDisposable where T : IDisposable
     {
         private readonly Func<T> factory;
+        private readonly Queue<Task<T>> ready = new Queue<Task<T>>();
 
-        public AsyncPool(Func<T> factory, int minCount, int maxCount) => this.factory = factory;
+        public AsyncPool(Func<T> factory, int minCount, int maxCount)
+        {
+            this.factory = factory;
+            for (int i = 0; i < minCount; i++)
+            {
+                ready.Enqueue(Task.Run(factory));
+            }
+        }
 
-        public Task<T> Get() => Task.Run(factory);
+        public Task<T> Get()
+        {
+            lock (ready)
+            {
+                if (ready.Count == 0)
+                {
+                    return Task.Run(factory);
+                }
 
-        public void Dispose() { }
+                ready.Enqueue(Task.Run(factory));
+                return ready.Dequeue();
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (ready)
+            {
+                foreach (Task<T> made in ready)
+                {
+                    try
+                    {
+                        made.Result.Dispose();
+                    }
+                    catch (AggregateException)
+                    {
+                        // Its making failed: there is nothing to dispose.
+                    }
+                }
+
+                ready.Clear();
+            }
+        }
     }
 
     /// <summary>
