@@ -176,12 +176,8 @@ namespace MilestonePlayerExecutor
         public override Task<EmptyRequest> ArchivePreviousFrame(EmptyRequest request, ServerCallContext context) =>
             Video(window => window.Step(-1));
 
-        public override Task<DateRequest> GetCurrentTimestamp(EmptyRequest request, ServerCallContext context)
-        {
-            DateTime position = DateTime.MinValue;
-            Video(window => position = window.Position);
-            return Task.FromResult(new DateRequest { DateTime = Timestamp.FromDateTime(position) });
-        }
+        public override Task<DateRequest> GetCurrentTimestamp(EmptyRequest request, ServerCallContext context) =>
+            Task.FromResult(new DateRequest { DateTime = Timestamp.FromDateTime(Window.Position) });
 
         public override Task<EmptyRequest> TurnOnVisualPtzManagement(EmptyRequest request, ServerCallContext context) =>
             Video(window => window.VisualPtz = true);
@@ -198,9 +194,12 @@ namespace MilestonePlayerExecutor
             }
         }
 
+        private VideoWindow Window =>
+            video ?? throw new RpcException(new Status(StatusCode.FailedPrecondition, "No video control was created"));
+
         private Task<EmptyRequest> Video(Action<VideoWindow> work)
         {
-            work(video ?? throw new RpcException(new Status(StatusCode.FailedPrecondition, "No video control was created")));
+            work(Window);
             return Done;
         }
 
