@@ -140,7 +140,7 @@ namespace TallaRen.Timex.SDK.ExternalSystem.Interfaces
         public string ElementId { get; }
         public string Name { get; }
         public EType Type { get; }
-        public string Settings { get; }
+        public string Settings { get; set; }
         public IElement Element { get; set; }
         public IElementContainer Parent { get; }
         public IList<IElementContainer> Children { get; } = new List<IElementContainer>();
