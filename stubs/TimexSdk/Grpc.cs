@@ -83,6 +83,8 @@ namespace TallaRen.Timex.Common.Others.GrpcHelp
     /// <summary>A gRPC client on a channel to "ip:port".</summary>
     public abstract class GrpcClientBase : IDisposable
     {
+        private const int Starts = 3;
+
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
 
         protected GrpcClientBase(string connectionSettings) =>
@@ -97,9 +99,24 @@ namespace TallaRen.Timex.Common.Others.GrpcHelp
 
         /// <summary>
         /// Starts the command line that getCmd makes for a free port, in workingDirectory, and
-        /// returns its job with a client once the server answers.
+        /// returns its job with a client once the server answers. Another socket may take the
+        /// port before the program binds it: a program that ends without answering is started
+        /// again on another port, up to Starts times.
         /// </summary>
         public static (Job, T) TryRunClientInJob<T>(string workingDirectory, Func<ushort, string> getCmd, string ip, ICanceler canceler)
+            where T : GrpcClientBase
+        {
+            (Job, T) started = default;
+            for (int start = 1; started.Item2 == null; start++)
+            {
+                started = RunClientInJob<T>(workingDirectory, getCmd, ip, canceler, start == Starts);
+            }
+
+            return started;
+        }
+
+        /// <summary>One start; (null, null) when the program ended without answering and it is not the last start.</summary>
+        private static (Job, T) RunClientInJob<T>(string workingDirectory, Func<ushort, string> getCmd, string ip, ICanceler canceler, bool last)
             where T : GrpcClientBase
         {
             ushort port = GetFreePort();
@@ -111,15 +128,22 @@ namespace TallaRen.Timex.Common.Others.GrpcHelp
                 WorkingDirectory = workingDirectory,
                 UseShellExecute = false
             };
-            var job = new Job(Process.Start(startInfo));
+            Process process = Process.Start(startInfo);
+            var job = new Job(process);
             var client = (T)Activator.CreateInstance(typeof(T), $"{ip}:{port}");
             Stopwatch watch = Stopwatch.StartNew();
             while (!client.EmptyConnect())
             {
-                if (canceler.Token.IsCancellationRequested || watch.Elapsed > StartTimeout)
+                bool ended = process.HasExited;
+                if (ended || canceler.Token.IsCancellationRequested || watch.Elapsed > StartTimeout)
                 {
                     client.Dispose();
                     job.Dispose();
+                    if (ended && !last && !canceler.Token.IsCancellationRequested)
+                    {
+                        return (null, null);
+                    }
+
                     throw new TimeoutException($"No answer from {command}");
                 }
 
