@@ -122,11 +122,11 @@ namespace MilestonePlugin.Example
                         .Select(item => $"{Format(item.BeginUTC)} - {Format(item.EndUTC)}"));
                 case "alarm":
                     ElementContainer alarm = Find(EType.Camera, camera);
-                    ((ISendAlarm)alarm.Element).SendAlarm(alarm, json, this);
+                    ((ISendAlarm)alarm.Element).SendAlarm(alarm, json ?? Stored(command, alarm), this);
                     return null;
                 case "data":
                     ElementContainer data = Find(EType.Camera, camera);
-                    ((ISendData)data.Element).SendData(data, json, this);
+                    ((ISendData)data.Element).SendData(data, json ?? Stored(command, data), this);
                     return null;
                 case "show":
                     return Show(words[0], string.Join(" ", words.Skip(1)));
@@ -166,10 +166,20 @@ namespace MilestonePlugin.Example
             }
         }
 
-        /// <summary>The cameras take the video pool of the new settings when the elements are filled again.</summary>
+        /// <summary>
+        /// New settings start the plug-in's connection again: the old one's helpers end and the next call logs in with
+        /// the new settings. The cameras take the video pool of the new settings when the elements are filled again.
+        /// </summary>
         private void Connect(string settings)
         {
+            string old = plugin.GetConnectionSettings();
             plugin.SetConnectionSettings(settings);
+            if (plugin.GetConnectionSettings() != old)
+            {
+                plugin.Dispose();
+                plugin.SetCacheProvider(root, null, CancellationToken.None);
+            }
+
             plugin.FillElements(null, root);
         }
 
@@ -212,10 +222,9 @@ namespace MilestonePlugin.Example
                     break;
                 case "alarm":
                 case "data":
-                    IElement camera = Find(EType.Camera, name).Element;
-                    string key = $"{page} {camera.Id}";
-                    control = Page(page == "alarm" ? ((ISendAlarm)camera).GetSettingsSendAlarmControl() : ((ISendData)camera).GetSettingsSendDataControl(),
-                                   actionSettings.TryGetValue(key, out string stored) ? stored : null, settings => actionSettings[key] = settings);
+                    ElementContainer camera = Find(EType.Camera, name);
+                    control = Page(page == "alarm" ? ((ISendAlarm)camera.Element).GetSettingsSendAlarmControl() : ((ISendData)camera.Element).GetSettingsSendDataControl(),
+                                   Stored(page, camera), settings => actionSettings[$"{page} {camera.ElementId}"] = settings);
                     break;
                 case "live":
                     ElementContainer live = Find(EType.Camera, name);
@@ -270,6 +279,10 @@ namespace MilestonePlugin.Example
             window = null;
             return settings;
         }
+
+        /// <summary>What the camera's alarm or data page stored, as the host passes it to the action; null if nothing.</summary>
+        private string Stored(string page, ElementContainer camera) =>
+            actionSettings.TryGetValue($"{page} {camera.ElementId}", out string stored) ? stored : null;
 
         private T Player<T>() where T : VideoControl =>
             window?.Controls.OfType<T>().SingleOrDefault() ?? throw new InvalidOperationException("No player is open");

@@ -8,6 +8,7 @@ namespace TallaRen.MilestonePlugin.Settings
     /// <summary>
     /// The alarm a camera raises on the server: the page's editors bind to it, and the host stores
     /// it as JSON. State is the alarm state number, StateName its shown name.
+    /// Its strings start empty, so a field that nothing sets is sent empty.
     /// </summary>
     [JsonObject]
     public sealed class SettingsForSendingAlarm : INotifyPropertyChanged
@@ -85,11 +86,11 @@ namespace TallaRen.MilestonePlugin.Settings
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
-        private string description;
-        private string message;
-        private string name;
+        private string description = string.Empty;
+        private string message = string.Empty;
+        private string name = string.Empty;
         private int state;
-        private string stateName;
-        private string type;
+        private string stateName = string.Empty;
+        private string type = string.Empty;
     }
 }

@@ -8,6 +8,7 @@ namespace TallaRen.MilestonePlugin.Settings
     /// <summary>
     /// What a camera sends to the server as data: the page's editors bind to it, and the host
     /// stores it as JSON.
+    /// Its strings start empty, so a field that nothing sets is sent empty.
     /// </summary>
     [JsonObject]
     public sealed class SettingsForSendingData : INotifyPropertyChanged
@@ -52,8 +53,8 @@ namespace TallaRen.MilestonePlugin.Settings
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
-        private string message;
-        private string name;
-        private string type;
+        private string message = string.Empty;
+        private string name = string.Empty;
+        private string type = string.Empty;
     }
 }

@@ -37,8 +37,12 @@ namespace MilestonePlugin.Tests
                     return Enumerable.Range(0, lines).Select(_ => output.TryTake(out string line, TimeSpan.FromMinutes(1)) ? line : "(timed out)").ToArray();
                 }
 
+                // New settings after a refused login start the connection again; the old connection's helper ends.
+                Assert.Contains("\"Password\":\"wrong\"", Say("settings " + Site.Connection.Replace("secret", "wrong")).Single());
+                Assert.Contains("ConnectionException", Say("status").Single());
                 Assert.Contains("\"Login\":\"admin\"", Say("settings " + Site.Connection).Single());
                 string[] tree = Say("read", 6);
+                Assert.Single(Site.Helpers(example));
                 Assert.Contains("\"ProductVersion\":\"23.1.0\"", tree[0]);
                 string dock = "{\"CameraName\":\"Loading dock\",\"HasPTZ\":false,\"CameraID\":\"c4a3e5b0-0000-4000-8000-000000000003\"}";
                 Assert.Equal("  Camera c4a3e5b0-0000-4000-8000-000000000003 Loading dock " + dock, tree[3]);

@@ -200,12 +200,15 @@ namespace MilestonePlugin.Tests
 
                 ((ISendAlarm)entrance.Element).SendAlarm(entrance, "{\"Name\":\"Door\",\"Type\":\"Access\",\"Message\":\"Forced\",\"State\":4,\"StateName\":\"InProgress\",\"Description\":\"Back door\"}", Site.Operator);
                 ((ISendData)entrance.Element).SendData(entrance, "{\"Name\":\"Plate\",\"Type\":\"LPR\",\"Message\":\"AB123\"}", Site.Operator);
+                // What the settings leave out is sent empty.
+                ((ISendAlarm)entrance.Element).SendAlarm(entrance, "{\"Name\":\"Door forced\"}", Site.Operator);
+                ((ISendData)entrance.Element).SendData(entrance, null, Site.Operator);
 
                 List<Event> events = ((ICollectEvents)root.Element).GetEvents(root, from, TimeZoneInfo.Utc, Site.Operator).ToList();
-                Assert.Equal(new[] { "Forced", "AB123" }, events.Select(item => item.Description));
-                Assert.Equal(new[] { EEventTypes.AlarmOther, EEventTypes.EventOther }, events.Select(item => item.Type).ToArray());
+                Assert.Equal(new[] { "Forced", "AB123", "", "" }, events.Select(item => item.Description));
+                Assert.Equal(new[] { EEventTypes.AlarmOther, EEventTypes.EventOther, EEventTypes.AlarmOther, EEventTypes.EventOther }, events.Select(item => item.Type).ToArray());
                 Assert.All(events, item => Assert.Same(entrance, item.Source));
-                JToken alarm = site.Read()["Alarms"].Last;
+                JToken alarm = site.Read()["Alarms"].Last.Previous;
                 Assert.Equal(new object[] { "Door", "Access", 4L, "InProgress", "Back door" },
                              new[] { "Name", "Type", "State", "StateName", "Description" }.Select(key => ((JValue)alarm[key]).Value));
             }

@@ -53,14 +53,14 @@ namespace MilestonePlugin.Tests
             Plugin.SetCacheProvider(null, null, CancellationToken.None);
         }
 
-        /// <summary>The ids of the helper processes that this process has started and that still run.</summary>
-        public static int[] Helpers() =>
+        /// <summary>The ids of the helper processes that this process (or the one given) has started and that still run.</summary>
+        public static int[] Helpers(Process parent = null) =>
             Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(pid => pid.All(char.IsDigit)).Where(pid =>
             {
                 try
                 {
                     string stat = File.ReadAllText($"/proc/{pid}/stat");
-                    return stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == Process.GetCurrentProcess().Id.ToString()
+                    return stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == (parent ?? Process.GetCurrentProcess()).Id.ToString()
                            && File.ReadAllText($"/proc/{pid}/cmdline").Contains("MilestonePlayerExecutor.exe");
                 }
                 catch (IOException)
