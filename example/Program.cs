@@ -166,20 +166,10 @@ namespace MilestonePlugin.Example
             }
         }
 
-        /// <summary>
-        /// New settings start the plug-in's connection again: the old one's helpers end and the next call logs in with
-        /// the new settings. The cameras take the video pool of the new settings when the elements are filled again.
-        /// </summary>
+        /// <summary>The cameras take the video pool of the new settings when the elements are filled again.</summary>
         private void Connect(string settings)
         {
-            string old = plugin.GetConnectionSettings();
             plugin.SetConnectionSettings(settings);
-            if (plugin.GetConnectionSettings() != old)
-            {
-                plugin.Dispose();
-                plugin.SetCacheProvider(root, null, CancellationToken.None);
-            }
-
             plugin.FillElements(null, root);
         }
 

@@ -61,7 +61,7 @@ namespace TallaRen.MilestonePlugin
                         root.Element = dvrServer;
                         break;
                     case EType.Camera:
-                        CameraElement cameraElement = new CameraElement(videoControlsPool, elementContainer.ElementId, elementContainer.Name, () => milestoneSdk.Value);
+                        CameraElement cameraElement = new CameraElement(() => videoControlsPool.Value, elementContainer.ElementId, elementContainer.Name, () => milestoneSdk.Value);
                         elementContainer.Element = cameraElement;
                         break;
                     case EType.MilestoneRecordingServer:
@@ -118,6 +118,14 @@ namespace TallaRen.MilestonePlugin
             JsonConvert.PopulateObject(settings, connectionSettings);
             try
             {
+                // A facade that was already made holds the old values, so it is released and the
+                // next operation makes one from the new settings.
+                if (milestoneSdk?.IsValueCreated ?? false)
+                {
+                    milestoneSdk.Value.Dispose();
+                    milestoneSdk = new Lazy<MilestoneSdkFacade>(() => new MilestoneSdkFacade(connectionSettings.Uri, connectionSettings.Login, connectionSettings.Password, connectionSettings.AuthType.ToString()));
+                }
+
                 // The pool field is null before the first call. It is disposed only if it was ever
                 // created, so no pool is built just to be thrown away.
                 if (videoControlsPool?.IsValueCreated ?? false)

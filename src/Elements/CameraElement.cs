@@ -21,9 +21,10 @@ namespace TallaRen.MilestonePlugin.Elements
         IPtz, ISendAlarm, ISendData
     {
         /// <summary>
-        /// The pool is built only when a video control is first requested.
+        /// The pool is built only when a video control is first requested. The factory is called
+        /// for each control, so each one takes the pool of the settings current at that moment.
         /// </summary>
-        private readonly Lazy<AsyncPool<VideoControlBillet>> videoControlsPool;
+        private readonly Func<AsyncPool<VideoControlBillet>> videoControlsPool;
         /// <summary>
         /// The factory is called on every operation, so each call uses the facade current at that
         /// moment.
@@ -36,7 +37,7 @@ namespace TallaRen.MilestonePlugin.Elements
 
         public bool IsDeleted;
 
-        public CameraElement(Lazy<AsyncPool<VideoControlBillet>> videoControlsPool,
+        public CameraElement(Func<AsyncPool<VideoControlBillet>> videoControlsPool,
             string id, string name, Func<MilestoneSdkFacade> mileStone) : base(id, name)
         {
             this.videoControlsPool = videoControlsPool;
@@ -53,14 +54,14 @@ namespace TallaRen.MilestonePlugin.Elements
         /// true there.
         /// </summary>
         public ArchiveVideoControl GetArchiveVideoControl(IElementContainer elementContainer) =>
-            new UserPlayerControl(videoControlsPool.Value, properties, false);
+            new UserPlayerControl(videoControlsPool(), properties, false);
 
         public VideoArchiveIntervalDto[] GetArchiveIntervals(IElementContainer elementContainer,
             DateTime fromTime, DateTime toTime, ILifetimeInfo lifetimeInfo) =>
             _mileStone().GetArchiveIntervals(properties.CameraID, fromTime, toTime);
 
         public VideoControl GetOnlineVideoControl(IElementContainer elementContainer) =>
-            new UserPlayerControl(videoControlsPool.Value, properties, true);
+            new UserPlayerControl(videoControlsPool(), properties, true);
 
         public void PtzMove(IElementContainer elementContainer, short pan, short tilt, short zoom, ILifetimeInfo lifetimeInfo) =>
             _mileStone().PtzMove(properties.CameraID, pan, tilt, zoom);

@@ -152,17 +152,18 @@ namespace TallaRen.MilestonePlugin.UI
         public override DateTime? GoToPreviousFrame()
         {
             // Frame steps bypass the queue and run on the caller's thread, so they can return the
-            // timestamp after the step.
-            controllBillet.SdkFacade.ArchivePreviousFrame();
+            // timestamp after the step. Before the billet arrives there is nothing to step, and no
+            // timestamp comes back.
+            controllBillet?.SdkFacade.ArchivePreviousFrame();
 
-            return controllBillet.SdkFacade.GetCurrentTimestamp();
+            return controllBillet?.SdkFacade.GetCurrentTimestamp();
         }
 
         public override DateTime? GoToNextFrame()
         {
-            controllBillet.SdkFacade.ArchiveNextFrame();
+            controllBillet?.SdkFacade.ArchiveNextFrame();
 
-            return controllBillet.SdkFacade.GetCurrentTimestamp();
+            return controllBillet?.SdkFacade.GetCurrentTimestamp();
         }
 
         public override void SetSpeed(float speed)

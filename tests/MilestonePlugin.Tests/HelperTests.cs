@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using Grpc.Core;
 using Newtonsoft.Json.Linq;
 using TallaRen.MilestonePlugin;
 using TallaRen.MilestonePlugin.Elements;
@@ -175,17 +176,13 @@ namespace MilestonePlugin.Tests
             {
                 ElementContainer root = site.Tree();
 
+                // The move has been stored when the call returns, and an error the helper reports reaches the caller.
                 ((IPtz)root.Children[0].Element).PtzMove(root.Children[0], 5, -3, 2, Site.Operator);
-
-                JToken camera = null;
-                Stopwatch watch = Stopwatch.StartNew();
-                while ((camera == null || (int)camera["Pan"] == 0) && watch.Elapsed < TimeSpan.FromSeconds(10))
-                {
-                    Thread.Sleep(50);
-                    camera = site.Read()["Cameras"][0];
-                }
-
+                JToken camera = site.Read()["Cameras"][0];
                 Assert.Equal(new[] { 5, -3, 2 }, new[] { "Pan", "Tilt", "Zoom" }.Select(key => (int)camera[key]));
+
+                site.Edit(edited => edited["Cameras"][0].Remove());
+                Assert.Throws<RpcException>(() => ((IPtz)root.Children[0].Element).PtzMove(root.Children[0], 1, 1, 1, Site.Operator));
             }
         }
 

@@ -48,7 +48,13 @@ namespace MilestonePlugin.Tests
             using (var site = new Site())
             {
                 IElementContainer entrance = Cameras(site)[0];
-                using (var control = (ArchiveVideoControl)Open(() => ((IPlayArchiveVideo)entrance.Element).GetArchiveVideoControl(entrance)))
+                using (var control = (ArchiveVideoControl)Open(() =>
+                {
+                    ArchiveVideoControl made = ((IPlayArchiveVideo)entrance.Element).GetArchiveVideoControl(entrance);
+                    // Before its video arrives, a frame step has nothing to step.
+                    Assert.Null(made.GoToNextFrame());
+                    return made;
+                }))
                 {
                     control.SyncArchiveTime(Recorded);
                     Until(() => Playback(control) == Recorded);
@@ -75,6 +81,8 @@ namespace MilestonePlugin.Tests
             using (var site = new Site())
             {
                 IElementContainer entrance = Cameras(site)[0];
+                // New settings after the cameras were filled: the cameras take the pool of the new settings.
+                site.Plugin.SetConnectionSettings(Site.Connection.Replace("}", ",\"AuthType\":4}"));
                 VideoControl control = Open(() => ((IPlayOnlineVideo)entrance.Element).GetOnlineVideoControl(entrance));
                 int[] before = Site.Helpers();
 

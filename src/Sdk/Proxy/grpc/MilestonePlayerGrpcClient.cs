@@ -140,7 +140,7 @@ namespace TallaRen.MilestonePlugin.Sdk.Proxy.grpc
                 Pan = pan,
                 Tilt = tilt,
                 Zoom = zoom
-            });
+            }).GetAwaiter().GetResult();
 
         }
 
