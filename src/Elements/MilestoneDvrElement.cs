@@ -27,7 +27,7 @@ namespace TallaRen.MilestonePlugin.Elements {
         private static readonly TimeSpan RealtimePeriodInMinutes = TimeSpan.FromMinutes(2);
 
         /// <summary>Основной рабочий командный класс для работы с Milestone</summary>
-        private readonly Func<MilestoneSdkFacade> bm;
+        private readonly Func<MilestoneSdkFacade> mileStone;
 
         /// <summary>Настройки характерные для элемента DVR(Milestone сервер)</summary>
         /// <remarks>
@@ -44,7 +44,7 @@ namespace TallaRen.MilestonePlugin.Elements {
         /// <summary>Конструктор</summary>
         public MilestoneDvrElement(string id, string name, Func<MilestoneSdkFacade> mileStone)
             : base(id, name) {
-            bm = mileStone;
+            this.mileStone = mileStone;
             dvrProperties = new DvrProperties();
             children = new List<IElement>();
             lastLoadedRealtimeEventTime = DateTime.UtcNow;
@@ -58,7 +58,7 @@ namespace TallaRen.MilestonePlugin.Elements {
 
         /// <inheritdoc />
         public IEnumerable<Event> GetEvents(IElementContainer elementContainer, DateTime timeLoadTo, TimeZoneInfo pluginTimeZone, ILifetimeInfo lifetimeInfo)
-            => new MessagesParser(bm, elementContainer).LoadMessages(timeLoadTo);
+            => new MessagesParser(mileStone, elementContainer).LoadMessages(timeLoadTo);
 
         /// <inheritdoc />
         public IEnumerable<IElement> GetChildren() => children;
@@ -95,13 +95,13 @@ namespace TallaRen.MilestonePlugin.Elements {
             try {
                 try {
                     // Инициализация подключения к компоненту SDK Milestone
-                    bm.Invoke().Connect();
+                    mileStone.Invoke().Connect();
 
                     // This replaces the manager outright, so the earlier Active status is dropped
                     // rather than combined.
                     elementContainer.Element.Statuses = new SystemStatusesManager(EExternalSystemStatus.Working);
 
-                    if (!bm.Invoke().IsEventServerConnect()) {
+                    if (!mileStone.Invoke().IsEventServerConnect()) {
                         elementContainer.Element.Statuses.Add(EExternalSystemStatus.StreamNotReady);
                     }
                 } catch {
@@ -111,12 +111,12 @@ namespace TallaRen.MilestonePlugin.Elements {
                 }
 
                 // получение статусов элементов дерева
-                dictCamer = bm.Invoke().GetCameraItemsWithStatus()
+                dictCamer = mileStone.Invoke().GetCameraItemsWithStatus()
                         .Select(JsonConvert.DeserializeObject<CameraSDK>)
                         .ToDictionary(item => item.CameraItem.FQID.ObjectId.ToString(), item => item.CameraStatus);
 
                 // получение статусов серверов записи
-                dictServer = bm.Invoke().GetRecordingServers()
+                dictServer = mileStone.Invoke().GetRecordingServers()
                         .Select(JsonConvert.DeserializeObject<RecordingServerSDK>)
                         .ToDictionary(item => item.RecordingServerItem.FQID.ObjectId.ToString(), item => item.IsConnected);
             } finally {
@@ -149,7 +149,7 @@ namespace TallaRen.MilestonePlugin.Elements {
 
         /// <summary>Обновление сведений о лицензии и версии сервера Milestone</summary>
         public void UpdateLicenseInfo() {
-            var (productLicense, productVersion) = bm.Invoke().GetServerInfo();
+            var (productLicense, productVersion) = mileStone.Invoke().GetServerInfo();
             dvrProperties.ProductLicense = productLicense;
             dvrProperties.ProductVersion = productVersion;
         }
@@ -169,18 +169,18 @@ namespace TallaRen.MilestonePlugin.Elements {
         public void ReadConfiguration(bool deleteNotFoundElements) {
             // The server must reload its elements before the camera and server lists below are
             // read.
-            bm.Invoke().LoadElements();
+            mileStone.Invoke().LoadElements();
             // Dropping the throttle entry lets the next UpdateStatus run at once against the new
             // children.
             MemoryCache.Default.Remove(Id);
 
             // загрузка камер
-            var camerasList = bm.Invoke().GetCameraItemsWithStatus()
+            var camerasList = mileStone.Invoke().GetCameraItemsWithStatus()
                 .Select(camera => {
                     var cameraSdk = JsonConvert.DeserializeObject<CameraSDK>(camera);
                     // Every camera the server reports becomes a new instance, which replaces any
                     // earlier child with the same Id.
-                    return new CameraElement(null, cameraSdk.CameraItem.FQID.ObjectId.ToString(), cameraSdk.CameraItem.Name, bm)
+                    return new CameraElement(null, cameraSdk.CameraItem.FQID.ObjectId.ToString(), cameraSdk.CameraItem.Name, mileStone)
                         .Do(it => {
                             it.UpdateCameraProperties(cameraSdk.CameraItem);
                             // The status is unknown until the next UpdateStatus.
@@ -190,7 +190,7 @@ namespace TallaRen.MilestonePlugin.Elements {
                 .ToList();
 
             // загрузка серверов записи
-            var serversList = bm.Invoke().GetRecordingServers()
+            var serversList = mileStone.Invoke().GetRecordingServers()
                 .Select(server => {
                     var serverSdk = JsonConvert.DeserializeObject<RecordingServerSDK>(server);
                     return new RecordingServerElement(serverSdk.RecordingServerItem.FQID.ObjectId.ToString(), serverSdk.RecordingServerItem.Name)
