@@ -207,7 +207,7 @@ namespace TallaRen.MilestonePlugin
             return new VideoControlBillet
             {
                 SdkFacade = sdkFacade,
-                ConrolHandle = controlHandle,
+                ControlHandle = controlHandle,
                 WindowHandle = windowHandle
             };
         }

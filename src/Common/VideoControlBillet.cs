@@ -3,7 +3,7 @@ using System;
 
 namespace TallaRen.MilestonePlugin.Common {
     internal sealed class VideoControlBillet : IDisposable {
-        public IntPtr ConrolHandle { get; set; }
+        public IntPtr ControlHandle { get; set; }
         public MilestoneSdkFacade SdkFacade { get; set; }
         public IntPtr WindowHandle { get; set; }
         /// <summary>

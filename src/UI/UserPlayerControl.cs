@@ -32,16 +32,16 @@ namespace TallaRen.MilestonePlugin.UI
             hasPtz = cameraProperties.HasPTZ;
 
             // Blocks on the pool inside queued work. On failure the error is only logged,
-            // controllBillet stays null and both handles stay zero.
+            // controlBillet stays null and both handles stay zero.
             queue.EnqueueAsync(() =>
             {
                 try
                 {
-                    controllBillet = asyncPool.Get().Result;
-                    controllBillet.SdkFacade.SetVideoControlSource(cameraProperties.CameraID, liveVideo);
+                    controlBillet = asyncPool.Get().Result;
+                    controlBillet.SdkFacade.SetVideoControlSource(cameraProperties.CameraID, liveVideo);
 
-                    controlHandle = controllBillet.ConrolHandle;
-                    windowHandle = controllBillet.WindowHandle;
+                    controlHandle = controlBillet.ControlHandle;
+                    windowHandle = controlBillet.WindowHandle;
                 }
                 catch(Exception e)
                 {
@@ -70,7 +70,7 @@ namespace TallaRen.MilestonePlugin.UI
 
                 Task.Run(() =>
                 {
-                    controllBillet?.Dispose();
+                    controlBillet?.Dispose();
                 })
                 .LogOnFaulted();
             }),
@@ -97,7 +97,7 @@ namespace TallaRen.MilestonePlugin.UI
         {
             queue.EnqueueSync(() =>
             {
-                controllBillet.SdkFacade.TurnOnVisualPtzManagement();
+                controlBillet.SdkFacade.TurnOnVisualPtzManagement();
             });
         }
 
@@ -105,7 +105,7 @@ namespace TallaRen.MilestonePlugin.UI
         {
             queue.EnqueueSync(() =>
             {
-                controllBillet.SdkFacade.TurnOffVisualPtzManagement();
+                controlBillet.SdkFacade.TurnOffVisualPtzManagement();
             });
         }
 
@@ -145,7 +145,7 @@ namespace TallaRen.MilestonePlugin.UI
         {
             queue.EnqueueSync(() =>
             {
-                controllBillet.SdkFacade.ArchivePause();
+                controlBillet.SdkFacade.ArchivePause();
             });
         }
 
@@ -154,16 +154,16 @@ namespace TallaRen.MilestonePlugin.UI
             // Frame steps bypass the queue and run on the caller's thread, so they can return the
             // timestamp after the step. Before the billet arrives there is nothing to step, and no
             // timestamp comes back.
-            controllBillet?.SdkFacade.ArchivePreviousFrame();
+            controlBillet?.SdkFacade.ArchivePreviousFrame();
 
-            return controllBillet?.SdkFacade.GetCurrentTimestamp();
+            return controlBillet?.SdkFacade.GetCurrentTimestamp();
         }
 
         public override DateTime? GoToNextFrame()
         {
-            controllBillet?.SdkFacade.ArchiveNextFrame();
+            controlBillet?.SdkFacade.ArchiveNextFrame();
 
-            return controllBillet?.SdkFacade.GetCurrentTimestamp();
+            return controlBillet?.SdkFacade.GetCurrentTimestamp();
         }
 
         public override void SetSpeed(float speed)
@@ -171,7 +171,7 @@ namespace TallaRen.MilestonePlugin.UI
             queue.EnqueueSync(() =>
             {
                 // Changing the speed is done by calling ArchivePlay with the new value.
-                controllBillet.SdkFacade.ArchivePlay(speed);
+                controlBillet.SdkFacade.ArchivePlay(speed);
             });
         }
 
@@ -182,9 +182,9 @@ namespace TallaRen.MilestonePlugin.UI
                 // Seeks only when the drift exceeds one second. For example, player at
                 // 12:00:01.500 and target 12:00:00 are 1500 ms apart, so it seeks; a gap of 800 ms
                 // does not.
-                if(Math.Abs((controllBillet.SdkFacade.GetCurrentTimestamp() - currentArchiveTime).TotalMilliseconds) > 1000)
+                if(Math.Abs((controlBillet.SdkFacade.GetCurrentTimestamp() - currentArchiveTime).TotalMilliseconds) > 1000)
                 {
-                    controllBillet.SdkFacade.ArchiveGoTo(currentArchiveTime);
+                    controlBillet.SdkFacade.ArchiveGoTo(currentArchiveTime);
                 }
             });
         }
@@ -207,7 +207,7 @@ namespace TallaRen.MilestonePlugin.UI
         /// Volatile because queued work writes these and OnResize reads them.
         /// </summary>
         private volatile IntPtr controlHandle;
-        private VideoControlBillet controllBillet;
+        private VideoControlBillet controlBillet;
         private volatile bool hasPtz;
         private volatile IntPtr windowHandle;
         private System.ComponentModel.IContainer components;

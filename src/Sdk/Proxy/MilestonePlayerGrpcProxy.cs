@@ -21,7 +21,7 @@ namespace TallaRen.MilestonePlugin.Sdk.Proxy
     /// </summary>
     internal sealed class MilestonePlayerGrpcProxy : IMileStone, IGrpcProxy
     {
-        private const string DefualtIP = "localhost";
+        private const string DefaultIP = "localhost";
 
         private static readonly TimexLogger TimexLogger = TimexLog.ForContext(typeof(MilestonePlayerGrpcProxy));
 
@@ -387,7 +387,7 @@ namespace TallaRen.MilestonePlugin.Sdk.Proxy
         private void CreateClient()
         {
             var clientJob = GrpcClientBase.TryRunClientInJob<MilestonePlayerGrpcClient>(Path.Combine(Application.StartupPath, "MilestonePlayerExecutor"),
-                                                                                        GetCmd, DefualtIP, canceler);
+                                                                                        GetCmd, DefaultIP, canceler);
             sdkServiceJob = clientJob.Item1;
             sdkClient     = clientJob.Item2;
         }
@@ -398,7 +398,7 @@ namespace TallaRen.MilestonePlugin.Sdk.Proxy
         /// --port=50051".
         /// </summary>
         private string GetCmd(ushort port)
-            => $"{servicePath} --ip={DefualtIP} --port={port}";
+            => $"{servicePath} --ip={DefaultIP} --port={port}";
 
         /// <summary>
         /// The client is disposed before the job is closed and disposed. The fields are cleared
