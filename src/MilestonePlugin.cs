@@ -57,16 +57,13 @@ namespace TallaRen.MilestonePlugin
                 switch (elementContainer.Type)
                 {
                     case EType.Root:
-                        MilestoneDvrElement dvrServer = new MilestoneDvrElement(root.Id, root.Name, () => milestoneSdk.Value);
-                        root.Element = dvrServer;
+                        root.Element = new MilestoneDvrElement(root.Id, root.Name, () => milestoneSdk.Value);
                         break;
                     case EType.Camera:
-                        CameraElement cameraElement = new CameraElement(() => videoControlsPool.Value, elementContainer.ElementId, elementContainer.Name, () => milestoneSdk.Value);
-                        elementContainer.Element = cameraElement;
+                        elementContainer.Element = new CameraElement(() => videoControlsPool.Value, elementContainer.ElementId, elementContainer.Name, () => milestoneSdk.Value);
                         break;
                     case EType.MilestoneRecordingServer:
-                        RecordingServerElement recordingServerElement = new RecordingServerElement(elementContainer.ElementId, elementContainer.Name);
-                        elementContainer.Element = recordingServerElement;
+                        elementContainer.Element = new RecordingServerElement(elementContainer.ElementId, elementContainer.Name);
                         break;
                     default:
                         // Any other element type aborts the whole fill.

@@ -96,14 +96,13 @@ namespace TallaRen.MilestonePlugin.Common {
             var eventMessage = name == "External Event" ? name + " " + sourceName : message;
             // The timestamp is passed through without time-zone conversion. A source id with no
             // matching container falls back to the DVR container.
-            var newEvent = new ExternalSystemEvent {
+            return new ExternalSystemEvent {
                 Type = type,
                 Description = eventMessage,
                 TimeUtc = timestamp,
                 ID = $"{id}",
                 Source = dictContainers.ContainsKey(sourceId.ToString()) ? dictContainers[sourceId.ToString()] : elementContainer
             };
-            return newEvent;
         }
     }
 }
